@@ -73,7 +73,7 @@ namespace BelnoRa
                 case 0:
                     resultMsg = App.Instance.StringManager.GetString("IDS_FACEBOOK_POST_COMPLETE");
 
-                    if ( MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle) == MessageBox.Result.Cancel)
+                    if ( MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOkCancel, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle) == MessageBox.Result.Cancel)
                     {
                         App.Instance.AppProxy.FacebookConnectToHomepage(App.Instance.FrameHandle, account.AccessToken);
                     }

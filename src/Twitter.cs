@@ -51,7 +51,7 @@ namespace BelnoRa
                     break;
                 case SNSDef.TwitterResult.TWITTER_AUTHENTICATION_FAIL:
                     msgString = App.Instance.StringManager.GetString("IDS_TWITTER_ERROR_APP_DENIED");
-                    if (MessageBox.Show(App.Instance.ControlEngine, msgString, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle) == MessageBox.Result.Cancel)
+                    if (MessageBox.Show(App.Instance.ControlEngine, msgString, caption, MessageBox.ButtonStyle.ButtonOkCancel, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle) == MessageBox.Result.Cancel)
                     {
                         SNSAccountAddDlg dlg = new SNSAccountAddDlg(App.Instance.ControlEngine, SNSDef.SNSType.Twitter, SNSAccountAddDlg.DialogType.TwitterRelogin);
                         if (dlg.ShowDialog() == true)

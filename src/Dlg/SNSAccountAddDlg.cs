@@ -155,7 +155,7 @@ namespace BelnoRa.Dlg
                         account.NetfficePw = string.Empty;
 
                         string message = Engine.StringManager.GetString("IDS_NETFFICE_ERROR_WRONG_AUTH");
-                        string title = Engine.StringManager.GetString("IDS_SNAAccountDlg");
+                        string title = Engine.StringManager.GetString("IDS_SNSAccountDlg");
                         MessageBox.Show(Engine, message, title, MessageBox.ButtonStyle.OK, MessageBox.IconStyle.Exclamation, null, BelnoRa.App.Instance.FrameHandle);
                         return;
                     }
