@@ -2,7 +2,10 @@ namespace BelnoRaAppModule
 {
     using System;
     using System.Collections.Generic;
+    using System.Diagnostics;
     using System.IO;
+    using System.Net;
+    using System.Text;
     using System.Xml.Serialization;
 
     /// <summary>
@@ -55,6 +58,113 @@ namespace BelnoRaAppModule
                 accountList.Add(account);
 
             SetAccountList(accountList);
+        }
+        #endregion
+
+        #region Web
+        /// <summary>
+        /// Opens the address in the user's browser.
+        /// </summary>
+        public void OpenWebPage(string url)
+        {
+            Process.Start(url);
+        }
+
+        /// <summary>
+        /// A service's answer: its HTTP status (0 when no connection could be made) and its text.
+        /// </summary>
+        private struct WebResult
+        {
+            public int Status;
+            public string Body;
+        }
+
+        private static WebResult Send(string method, string url, string contentType = null, byte[] body = null, string authorization = null)
+        {
+            WebResult result = new WebResult { Status = 0, Body = string.Empty };
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+                request.Method = method;
+                request.Timeout = 30000;
+                if (authorization != null)
+                    request.Headers[HttpRequestHeader.Authorization] = authorization;
+                if (body != null)
+                {
+                    request.ContentType = contentType;
+                    using (Stream stream = request.GetRequestStream())
+                        stream.Write(body, 0, body.Length);
+                }
+
+                HttpWebResponse response;
+                try
+                {
+                    response = (HttpWebResponse)request.GetResponse();
+                }
+                catch (WebException e)
+                {
+                    response = e.Response as HttpWebResponse;
+                    if (response == null)
+                        return result;
+                }
+
+                using (response)
+                using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                {
+                    result.Status = (int)response.StatusCode;
+                    result.Body = reader.ReadToEnd();
+                }
+            }
+            catch (WebException)
+            {
+                result.Status = 0;
+            }
+            catch (UriFormatException)
+            {
+                result.Status = 0;
+            }
+            return result;
+        }
+
+        private static byte[] FormBody(IDictionary<string, string> fields)
+        {
+            List<string> pairs = new List<string>();
+            foreach (KeyValuePair<string, string> field in fields)
+                pairs.Add(Uri.EscapeDataString(field.Key) + "=" + Uri.EscapeDataString(field.Value));
+            return Encoding.UTF8.GetBytes(string.Join("&", pairs));
+        }
+
+        /// <summary>
+        /// A multipart/form-data body of text fields and one file; null when the file cannot be
+        /// read.
+        /// </summary>
+        private static byte[] MultipartBody(IDictionary<string, string> fields, string fileField, string filePath, out string contentType)
+        {
+            string boundary = "----BelnoRa" + Guid.NewGuid().ToString("N");
+            contentType = "multipart/form-data; boundary=" + boundary;
+            byte[] file;
+            try
+            {
+                file = File.ReadAllBytes(filePath);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is NotSupportedException)
+            {
+                return null;
+            }
+
+            using (MemoryStream stream = new MemoryStream())
+            {
+                StringBuilder head = new StringBuilder();
+                foreach (KeyValuePair<string, string> field in fields)
+                    head.AppendFormat("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"\r\n\r\n{2}\r\n", boundary, field.Key, field.Value);
+                head.AppendFormat("--{0}\r\nContent-Disposition: form-data; name=\"{1}\"; filename=\"{2}\"\r\nContent-Type: application/octet-stream\r\n\r\n", boundary, fileField, Path.GetFileName(filePath));
+                byte[] headBytes = Encoding.UTF8.GetBytes(head.ToString());
+                byte[] tailBytes = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
+                stream.Write(headBytes, 0, headBytes.Length);
+                stream.Write(file, 0, file.Length);
+                stream.Write(tailBytes, 0, tailBytes.Length);
+                return stream.ToArray();
+            }
         }
         #endregion
     }
