@@ -45,28 +45,43 @@ namespace TalretecOfficeModule
         [DllImport("user32.dll")]
         private static extern bool MoveWindow(IntPtr hWnd, int x, int y, int width, int height, bool repaint);
 
-        private EventBrowser browser;
         private IntPtr parent;
+        private Form host;
+        private EventBrowser browser;
         private bool handleEscapeKey;
 
+        /// <summary>
+        /// The browser sits in a borderless form (its ActiveX container) made a child of parent.
+        /// </summary>
         public void CreateBrowser(IntPtr parent, System.Windows.Rect rect, string url)
         {
             this.parent = parent;
-            browser = new EventBrowser { ScriptErrorsSuppressed = true };
-            browser.CreateControl();
-            SetWindowLong(browser.Handle, GWL_STYLE, WS_CHILD | WS_VISIBLE);
-            SetParent(browser.Handle, parent);
+            host = new Form { FormBorderStyle = FormBorderStyle.None, ShowInTaskbar = false, TopLevel = false };
+            browser = new EventBrowser { Dock = DockStyle.Fill, ScriptErrorsSuppressed = true };
+            host.Controls.Add(browser);
+            SetWindowLong(host.Handle, GWL_STYLE, WS_CHILD | WS_VISIBLE);
+            SetParent(host.Handle, parent);
+            host.Show();
             ResizeBrowser(rect);
 
-            browser.DocumentCompleted += delegate { PostMessage(parent, WM_APP_LOAD_END, IntPtr.Zero, IntPtr.Zero); };
+            browser.DocumentCompleted += delegate
+            {
+                if (browser.Document != null && browser.Document.Body != null)
+                {
+                    browser.Document.Body.KeyDown -= Document_KeyDown;
+                    browser.Document.Body.KeyDown += Document_KeyDown;
+                }
+                PostMessage(parent, WM_APP_LOAD_END, IntPtr.Zero, IntPtr.Zero);
+            };
             browser.NavigateError += delegate(int statusCode) { PostMessage(parent, WM_APP_LOAD_ERROR, (IntPtr)statusCode, IntPtr.Zero); };
             browser.WindowClosing += delegate { PostMessage(parent, WM_APP_BROWSER_CLOSED, IntPtr.Zero, IntPtr.Zero); };
-            browser.PreviewKeyDown += delegate(object sender, PreviewKeyDownEventArgs e)
-            {
-                if (handleEscapeKey && e.KeyCode == Keys.Escape)
-                    PostMessage(parent, WM_KEYDOWN, (IntPtr)(int)Keys.Escape, IntPtr.Zero);
-            };
             browser.Navigate(url);
+        }
+
+        private void Document_KeyDown(object sender, HtmlElementEventArgs e)
+        {
+            if (handleEscapeKey && e.KeyPressedCode == (int)Keys.Escape)
+                PostMessage(parent, WM_KEYDOWN, (IntPtr)(int)Keys.Escape, IntPtr.Zero);
         }
 
         public void SetHandleEscapeKey(bool handle)
@@ -76,7 +91,7 @@ namespace TalretecOfficeModule
 
         public void ResizeBrowser(System.Windows.Rect rect)
         {
-            MoveWindow(browser.Handle, (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height, true);
+            MoveWindow(host.Handle, (int)rect.X, (int)rect.Y, (int)rect.Width, (int)rect.Height, true);
         }
 
         /// <summary>
@@ -89,8 +104,9 @@ namespace TalretecOfficeModule
 
         public void DestroyBrowser()
         {
-            if (browser != null)
-                browser.Dispose();
+            if (host != null)
+                host.Dispose();
+            host = null;
             browser = null;
         }
 
