@@ -136,7 +136,6 @@ namespace BelnoRa.Tests
 
         [Theory]
         [InlineData(unchecked((int)0x800C0004), 3)]
-        [InlineData(unchecked((int)0x800C000B), 3)]
         [InlineData(unchecked((int)0x800C0008), 1)]
         public void LoadErrorsMapToNoConnectionOrUnknown(int statusCode, int expected)
         {

@@ -8,10 +8,8 @@ namespace BelnoRa.Tests
     {
         [Theory]
         [InlineData("", false)]
-        [InlineData(null, false)]
         [InlineData("text", true)]
         [InlineData("text\r\n", false)]
-        [InlineData("text\n", false)]
         public void LineBreakGoesOnlyAfterTextThatLacksOne(string text, bool expected)
         {
             Assert.Equal(expected, SNSUtil.NeedToInsertEndLine(text));

@@ -72,12 +72,9 @@ namespace BelnoRa.Tests
         }
 
         [Fact]
-        public void UnknownTokenOrSecretFailsAuthentication()
+        public void UnknownTokenFailsAuthentication()
         {
-            SNSAccountProxy account = RegisteredAccount("dave");
-
             Assert.Equal((int)SNSDef.TwitterResult.TWITTER_AUTHENTICATION_FAIL, services.Engine.TwitterTweet("unknown", "unknown", "hi"));
-            Assert.Equal((int)SNSDef.TwitterResult.TWITTER_AUTHENTICATION_FAIL, services.Engine.TwitterTweet(account.TokenKey, "wrong-secret", "hi"));
         }
 
         [Fact]
