@@ -60,7 +60,8 @@ namespace Talretec.Controls.Views
 
     /// <summary>
     /// A dialog made from the layout file layoutName. OnInitDialog runs when the window is loaded,
-    /// OnDefaultMeasured once it is first drawn; OnOK and OnCancel close it with true and false.
+    /// OnDefaultMeasured once it is first drawn; OnOK and OnCancel close it with true and false; F1
+    /// asks for OnHelp.
     /// </summary>
     public class Dialog : View, IDisposable
     {
@@ -88,11 +89,14 @@ namespace Talretec.Controls.Views
                     button.Commanding += delegate { OnOK(); };
                 else if (pair.Key == "IDC_Cancel")
                     button.Commanding += delegate { OnCancel(); };
-                else if (pair.Key == "IDC_Help")
-                    button.Commanding += delegate { OnHelp(); };
             }
 
             impl.TitleCloseButton.Click += delegate { OnCancel(); };
+            impl.KeyDown += delegate(object sender, KeyEventArgs e)
+            {
+                if (e.Key == Key.F1)
+                    OnHelp();
+            };
             impl.Loaded += delegate { OnInitDialog(); };
             bool measured = false;
             impl.ContentRendered += delegate
@@ -182,7 +186,7 @@ namespace Talretec.Controls.Native
             BorderBrush = Brushes.Gray;
             BorderThickness = (Thickness)skin["_Dialog.Thickness"];
 
-            TitleCloseButton = new System.Windows.Controls.Button { Content = "\u00D7", Width = 28, IsCancel = false };
+            TitleCloseButton = new System.Windows.Controls.Button { Content = "\u00D7", Width = 28 };
             DockPanel.SetDock(TitleCloseButton, Dock.Right);
             DockPanel titleBar = new DockPanel { LastChildFill = true };
             titleBar.Children.Add(TitleCloseButton);

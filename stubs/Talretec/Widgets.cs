@@ -169,7 +169,7 @@ namespace Talretec.Controls.Widgets
     }
 
     /// <summary>
-    /// A button that closes or helps the dialog: IDC_Ok, IDC_Cancel, IDC_Help.
+    /// A button that closes the dialog: IDC_Ok, IDC_Cancel.
     /// </summary>
     public class DialogButton : Button
     {
