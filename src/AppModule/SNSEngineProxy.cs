@@ -111,15 +111,11 @@ namespace BelnoRaAppModule
                 using (response)
                 using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
                 {
-                    result.Status = (int)response.StatusCode;
                     result.Body = reader.ReadToEnd();
+                    result.Status = (int)response.StatusCode;
                 }
             }
-            catch (WebException)
-            {
-                result.Status = 0;
-            }
-            catch (UriFormatException)
+            catch (Exception e) when (e is WebException || e is IOException || e is UriFormatException || e is NotSupportedException)
             {
                 result.Status = 0;
             }
