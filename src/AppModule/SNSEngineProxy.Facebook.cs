@@ -151,7 +151,8 @@ namespace BelnoRaAppModule
             }
 
             string message = (string)error["message"] ?? string.Empty;
-            switch ((int?)error["code"] ?? 0)
+            int graphCode = (int?)error["code"] ?? 0;
+            switch (graphCode)
             {
                 case 190:
                     int subcode = (int?)error["error_subcode"] ?? 0;
@@ -169,7 +170,7 @@ namespace BelnoRaAppModule
                 case 324:
                     return new KeyValuePair<int, string>(FacebookResultInvalidFile, message);
                 default:
-                    return new KeyValuePair<int, string>((int?)error["code"] ?? FacebookResultHttpError, message);
+                    return new KeyValuePair<int, string>(graphCode == 0 ? FacebookResultHttpError : graphCode, message);
             }
         }
     }

@@ -35,8 +35,8 @@ namespace SNSServices
                 case "GET oauth/authorize": AuthorizePage(request, response); break;
                 case "POST oauth/authorize": Authorize(request, response); break;
                 case "POST oauth/access_token": AccessToken(request, response); break;
-                case "POST 1.1/statuses/update.json": Update(request, response, request.Value("status")); break;
-                case "POST 1.1/statuses/update_with_media.json": UpdateWithMedia(request, response); break;
+                case "POST 1.1/statuses/update.json": Update(request, response, false); break;
+                case "POST 1.1/statuses/update_with_media.json": Update(request, response, true); break;
                 case "GET 1.1/account/verify_credentials.json": VerifyCredentials(request, response); break;
                 default: UserPage(path, response); break;
             }
@@ -95,7 +95,7 @@ namespace SNSServices
             Dictionary<string, string> oauth = Verify(request, requestTokens);
             Token requestToken;
             if (oauth == null || !requestTokens.TryGetValue(oauth["oauth_token"], out requestToken)
-                || requestToken.Verifier == null || requestToken.Verifier != oauth.FirstOrDefault(p => p.Key == "oauth_verifier").Value)
+                || requestToken.Verifier == null || requestToken.Verifier != Lookup(oauth, "oauth_verifier"))
             {
                 Error(response, 401, 89, "Invalid request token or verifier.");
                 return;
@@ -108,7 +108,10 @@ namespace SNSServices
                 + "&user_id=" + Math.Abs(requestToken.ScreenName.GetHashCode()) + "&screen_name=" + Uri.EscapeDataString(requestToken.ScreenName));
         }
 
-        private void Update(Request request, HttpListenerResponse response, string status)
+        /// <summary>
+        /// A status, with a picture (multipart, field media[]) when withMedia.
+        /// </summary>
+        private void Update(Request request, HttpListenerResponse response, bool withMedia)
         {
             Dictionary<string, string> oauth = Verify(request, accessTokens);
             if (oauth == null)
@@ -116,6 +119,13 @@ namespace SNSServices
                 Error(response, 401, 89, "Invalid or expired token.");
                 return;
             }
+            KeyValuePair<string, byte[]> media;
+            if (withMedia && (!request.Files.TryGetValue("media[]", out media) || media.Value.Length == 0))
+            {
+                Error(response, 403, 195, "Missing or invalid media parameter.");
+                return;
+            }
+            string status = request.Value("status");
             if (string.IsNullOrEmpty(status))
             {
                 Error(response, 403, 170, "Missing required parameter: status.");
@@ -133,17 +143,6 @@ namespace SNSServices
 
             statuses[screenName].Add(status);
             StandInServer.Json(response, 200, new { id = statuses.Sum(s => s.Value.Count), text = status, user = new { screen_name = screenName } });
-        }
-
-        private void UpdateWithMedia(Request request, HttpListenerResponse response)
-        {
-            KeyValuePair<string, byte[]> media;
-            if (Verify(request, accessTokens) != null && (!request.Files.TryGetValue("media[]", out media) || media.Value.Length == 0))
-            {
-                Error(response, 403, 195, "Missing or invalid media parameter.");
-                return;
-            }
-            Update(request, response, request.Form["status"]);
         }
 
         private void VerifyCredentials(Request request, HttpListenerResponse response)
@@ -184,8 +183,8 @@ namespace SNSServices
             string signature, token;
             oauth.TryGetValue("oauth_token", out token);
             Token known = null;
-            if (!oauth.TryGetValue("oauth_signature", out signature) || oauth.FirstOrDefault(p => p.Key == "oauth_consumer_key").Value != ConsumerKey
-                || oauth.FirstOrDefault(p => p.Key == "oauth_signature_method").Value != "HMAC-SHA1"
+            if (!oauth.TryGetValue("oauth_signature", out signature) || Lookup(oauth, "oauth_consumer_key") != ConsumerKey
+                || Lookup(oauth, "oauth_signature_method") != "HMAC-SHA1"
                 || (tokens != null && (token == null || !tokens.TryGetValue(token, out known))))
                 return null;
 
@@ -221,6 +220,12 @@ namespace SNSServices
                     builder.Append('%').Append(b.ToString("X2"));
             }
             return builder.ToString();
+        }
+
+        private static string Lookup(Dictionary<string, string> values, string key)
+        {
+            string value;
+            return values.TryGetValue(key, out value) ? value : null;
         }
 
         private string NewKey()
