@@ -17,9 +17,8 @@ using BelnoRaAppModule;
 namespace BelnoRa.Dlg
 {
     /// <summary>
-    /// Edits one account in place: the proxy passed in is mutated directly, and GetAccount returns
-    /// that same instance, so fields already assigned stay changed even when a later check in OnOK
-    /// returns early.
+    /// Edits one account in place: the proxy passed in is changed only when every check in OnOK
+    /// has passed, and GetAccount returns that same instance.
     /// </summary>
     public class SNSAccountEditDlg : Dialog
     {
@@ -95,9 +94,10 @@ namespace BelnoRa.Dlg
 
             // The name is only changed when its checkbox is ticked; otherwise the text box
             // contents are ignored even if edited.
+            string newAccountName = account.AccountName;
             if ((Find("IDC_CheckAccountName") as ICheckable).IsChecked == true)//계정명 변경
             {
-                string newAccountName = (Find("IDC_AccountName") as ITextable).Text;
+                newAccountName = (Find("IDC_AccountName") as ITextable).Text;
                 newAccountName = newAccountName.Trim();
 
                 // A name made only of spaces trims to length zero and is rejected the same way as
@@ -110,16 +110,13 @@ namespace BelnoRa.Dlg
 
                     return;
                 }
-
-                // The account name is assigned before the password and login checks run, so a
-                // later rejection leaves the new name set on the proxy.
-                account.AccountName = newAccountName;
             }
 
 
+            string newPassword = account.AccountPassword;
             if ((Find("IDC_CheckPassword") as ICheckable).IsChecked == true)//비밀번호 변경
             {
-                string newPassword = (Find("IDC_NewPw") as ITextable).Text;
+                newPassword = (Find("IDC_NewPw") as ITextable).Text;
                 string newPasswordConfirm = (Find("IDC_NewPwConfirm") as ITextable).Text;
 
                 // CheckPasswordAvailable shows its own message on failure, so this method only has
@@ -129,31 +126,30 @@ namespace BelnoRa.Dlg
                 {
                     return;
                 }
-
-                account.AccountPassword = newPassword;
             }
 
             // Ticking "do not use" clears both login fields; the linked login is stored only when
             // both are filled in and accepted.
+            string netfficeId;
+            string netfficePw;
             if ((Find("IDC_NetfficeDoNotUse") as ICheckable).IsChecked == true)
             {
-                account.NetfficeId = String.Empty;
-                account.NetfficePw = String.Empty;
+                netfficeId = String.Empty;
+                netfficePw = String.Empty;
             }
             else
             {
-                account.NetfficeId = (Find("IDC_NetfficeUserID") as ITextable).Text;
-                account.NetfficePw = (Find("IDC_NetfficeUserPW") as ITextable).Text;
+                netfficeId = (Find("IDC_NetfficeUserID") as ITextable).Text;
+                netfficePw = (Find("IDC_NetfficeUserPW") as ITextable).Text;
 
                 // An empty ID or password fails before NetfficeAccountCheck is called, because the
                 // || evaluation stops at the first true test.
-                if (account.NetfficeId.Length == 0 || account.NetfficePw.Length == 0
-                    || (App.Instance.AppProxy.NetfficeAccountCheck(account.NetfficeId, account.NetfficePw) == false))
+                if (netfficeId.Length == 0 || netfficePw.Length == 0
+                    || (App.Instance.AppProxy.NetfficeAccountCheck(netfficeId, netfficePw) == false))
                 {
-                    // Both fields are cleared on failure, but an earlier name or password change
-                    // on the proxy is kept.
-                    account.NetfficeId = String.Empty;
-                    account.NetfficePw = String.Empty;
+                    // Nothing is stored on the proxy yet, so its earlier values are all kept.
+                    netfficeId = String.Empty;
+                    netfficePw = String.Empty;
 
                     string message = Engine.StringManager.GetString("IDS_NETFFICE_ERROR_WRONG_AUTH");
                     string caption = Engine.StringManager.GetString("IDS_SNSAccountDlg");
@@ -162,6 +158,13 @@ namespace BelnoRa.Dlg
                     return;
                 }
             }            
+
+            // The changes are stored only now, when every check has passed, so a rejected or
+            // cancelled edit leaves the account as it was.
+            account.AccountName = newAccountName;
+            account.AccountPassword = newPassword;
+            account.NetfficeId = netfficeId;
+            account.NetfficePw = netfficePw;
 
             // Auto-login is applied last, so it is only stored when every earlier check has
             // passed.
