@@ -127,6 +127,11 @@ namespace BelnoRa.Dlg
         private void AccountListView_HeaderDbClicked(object sender, System.Windows.RoutedEventArgs e)
         {
             System.Windows.Controls.GridViewColumnHeader header = e.OriginalSource as System.Windows.Controls.GridViewColumnHeader;
+            // The filler header right of the last column has no column, and sorts nothing.
+            if (header == null || header.Column == null)
+            {
+                return;
+            }
             // The clicked column is matched by its caption text: column 0 is the service type and
             // column 1 is the account name. Each click reverses that column's sort direction.
             if (header.Column.Header.ToString().CompareTo(accountListControl.Header[0].Caption) == 0)
@@ -221,15 +226,13 @@ namespace BelnoRa.Dlg
             SNSAccountEditDlg dlg = new SNSAccountEditDlg(Engine, accountList[selectedIndex]);
             if (dlg.ShowDialog() == true)
             {
-                accountList[selectedIndex] = dlg.GetAccount();
+                SNSAccountProxy editedAccount = dlg.GetAccount();
 
-                // The name is cleared temporarily so MakeUniqueAccountName does not match the
-                // account against itself. Setting it back afterwards means the unique result is
-                // not kept.
-                string originalAccountName = accountList[selectedIndex].AccountName;
-                accountList[selectedIndex].AccountName = String.Empty;
-                MakeUniqueAccountName(accountList[selectedIndex]);
-                accountList[selectedIndex].AccountName = originalAccountName;
+                // The account is taken out of the list while its name is made unique, so
+                // MakeUniqueAccountName does not match the account against itself.
+                accountList.RemoveAt(selectedIndex);
+                MakeUniqueAccountName(editedAccount);
+                accountList.Insert(selectedIndex, editedAccount);
 
                 SetAccountList();
             }
@@ -405,6 +408,8 @@ namespace BelnoRa.Dlg
             (Find("IDC_EditAccount") as Widget).IsEnabled = firstEnableValue;
             (Find("IDC_DeleteAccount") as Widget).IsEnabled = firstEnableValue;
             (Find("IDC_SetAccountDefault") as Widget).IsEnabled = firstEnableValue;
+            (Find("IDC_AccountListUp") as Widget).IsEnabled = firstEnableValue;
+            (Find("IDC_AccountListDown") as Widget).IsEnabled = firstEnableValue;
 
             // Up is disabled on the first row and Down on the last row; with a single row, both
             // are disabled.
@@ -464,8 +469,8 @@ namespace BelnoRa.Dlg
 
         /// <summary>
         /// Finds a unique name within the same service type by adding "(n)". For example, if "A"
-        /// and "A(1)" exist, a new "A" becomes "A(2)". A single pass in list order can miss a clash
-        /// with an entry that appears earlier in the list.
+        /// and "A(1)" exist, a new "A" becomes "A(2)". After each clash the list is searched again
+        /// from the start, so a clash with an earlier entry is not missed.
         /// </summary>
         private void MakeUniqueAccountName(SNSAccountProxy account)
         {
@@ -476,8 +481,9 @@ namespace BelnoRa.Dlg
 
             string tempName = account.AccountName;
             int aDup = 1;            
-            foreach (SNSAccountProxy targetAccount in accountList)
+            for (int i = 0; i < accountList.Count; ++i)
             {
+                SNSAccountProxy targetAccount = accountList[i];
                 if (targetAccount.SNSType != account.SNSType)
                 {
                     continue;
@@ -485,8 +491,9 @@ namespace BelnoRa.Dlg
 
                 if (targetAccount.AccountName.CompareTo(tempName) == 0)
                 {                    
-                    tempName = String.Format(account.AccountName + "({0})", aDup);
+                    tempName = String.Format("{0}({1})", account.AccountName, aDup);
                     ++aDup;
+                    i = -1;
                 }
             }
             account.AccountName = tempName; 
