@@ -283,7 +283,7 @@ namespace BelnoRa.Dlg
             if (fbLogin == null)
             {   return; }
             // The login button is disabled while the browser login runs so that it cannot be
-            // started twice. It is re-enabled only on the failure path.
+            // started twice. It is re-enabled only on the failure paths.
             fbLogin.IsEnabled = false;
 
             FacebookLoginDlg fbLoginDlg = new FacebookLoginDlg(BelnoRa.App.Instance.ControlEngine);
@@ -295,9 +295,9 @@ namespace BelnoRa.Dlg
 
                 string accountName = BelnoRa.App.Instance.AppProxy.GetFacebookAccountName(account.AccessToken);
                 // If no account name can be read for the token, the method returns without
-                // enabling OK. In that case the login button also stays disabled.
+                // enabling OK, and the login button is enabled again so the login can be retried.
                 if (string.IsNullOrEmpty(accountName))
-                {   return; }
+                {   fbLogin.IsEnabled = true; return; }
 
                 account.SNSType = (int)SNSDef.SNSType.Facebook;
                 account.AccountName = accountName;

@@ -182,6 +182,8 @@ namespace BelnoRa.Dlg
                     else
                     {
                         // Cancelling the prompt inserts nothing.
+                        netfficeAccountInfoDlg.Dispose();
+                        netfficeAccountInfoDlg = null;
                         return;
                     }
                 }
