@@ -148,9 +148,6 @@ namespace BelnoRa.Dlg
                     || (App.Instance.AppProxy.NetfficeAccountCheck(netfficeId, netfficePw) == false))
                 {
                     // Nothing is stored on the proxy yet, so its earlier values are all kept.
-                    netfficeId = String.Empty;
-                    netfficePw = String.Empty;
-
                     string message = Engine.StringManager.GetString("IDS_NETFFICE_ERROR_WRONG_AUTH");
                     string caption = Engine.StringManager.GetString("IDS_SNSAccountDlg");
                     MessageBox.Show(Engine, message, caption, MessageBox.ButtonStyle.OK, MessageBox.IconStyle.Exclamation, null, App.Instance.FrameHandle);
