@@ -311,7 +311,7 @@ namespace Talretec.Controls.Widgets
             list.MouseDoubleClick += delegate(object sender, MouseButtonEventArgs e)
             {
                 GridViewColumnHeader header = FindAncestor<GridViewColumnHeader>(e.OriginalSource as DependencyObject);
-                if (header != null && header.Column != null)
+                if (header != null)
                 {
                     if (HeaderDbClicked != null)
                         HeaderDbClicked(this, new RoutedEventArgs(e.RoutedEvent, header));
