@@ -24,11 +24,10 @@ namespace Talretec.Frame
         public FrameManager FrameManager { get; private set; }
 
         /// <summary>
-        /// Loads the string table of the current culture for the product's application.
+        /// Nothing to set up here: the control engine has loaded the string table when it was made.
         /// </summary>
         public void Init(string product, string themeId, string appName, object site, object frame, object options, object resources)
         {
-            ControlEngine.StringManager.Load();
         }
 
         public void Exit()
