@@ -146,17 +146,5 @@ namespace BelnoRaAppModule
 
             return "OAuth " + string.Join(", ", oauth.Select(p => Uri.EscapeDataString(p.Key) + "=\"" + Uri.EscapeDataString(p.Value) + "\""));
         }
-
-        private static JObject ParseJson(string text)
-        {
-            try
-            {
-                return JObject.Parse(text);
-            }
-            catch (Newtonsoft.Json.JsonException)
-            {
-                return new JObject();
-            }
-        }
     }
 }

@@ -7,6 +7,7 @@ namespace BelnoRaAppModule
     using System.Net;
     using System.Text;
     using System.Xml.Serialization;
+    using Newtonsoft.Json.Linq;
 
     /// <summary>
     /// The SNS engine: the account store, and the calls to Twitter, Facebook, Netffice and the URL
@@ -120,6 +121,21 @@ namespace BelnoRaAppModule
                 result.Status = 0;
             }
             return result;
+        }
+
+        /// <summary>
+        /// A service's JSON answer; an empty object when the text is no JSON object.
+        /// </summary>
+        private static JObject ParseJson(string text)
+        {
+            try
+            {
+                return JObject.Parse(text);
+            }
+            catch (Newtonsoft.Json.JsonException)
+            {
+                return new JObject();
+            }
         }
 
         private static byte[] FormBody(IDictionary<string, string> fields)
