@@ -217,7 +217,7 @@ namespace BelnoRa
 
             // The parent window handle and app id arrive inside the command. They must be set
             // before SetCultureName, the owner assignment and SetTimer, which all read them.
-            FrameHandle = (IntPtr)param.Handle;
+            FrameHandle = param.Handle;
             ParentAppType = param.AppId;
 
             SetCultureName();

@@ -250,7 +250,7 @@ namespace BelnoRa.Dlg
             int loginDlgError = -1;
             int showDialogResult = -1;
 
-            IntPtr pszString = BelnoRa.App.Instance.AppProxy.GetFacebookLoginResult(
+            BelnoRa.App.Instance.AppProxy.GetFacebookLoginResult(
                                 browserProxy.GetBrowserUrl(), out isSucceedAcceess,
                                 out loginDlgError, out showDialogResult, out accessToken);
 

@@ -77,25 +77,25 @@ namespace BelnoRa.Dlg
                 getPin.Commanding += new EventHandler(GetPin_Commanding);
             }
 
-            Button twitterRegister = (this as Dialog).Find("IDC_TwitterRegister", true) as Button;
+            Button twitterRegister = this.Find("IDC_TwitterRegister", true) as Button;
             if ( twitterRegister != null)
             {
                 twitterRegister.Commanding += new EventHandler(RegisterTwitter_Commanding);
             }
 
-            Button fbLoginButton = (this as Dialog).Find("IDC_FacebookLogin", true) as Button;
+            Button fbLoginButton = this.Find("IDC_FacebookLogin", true) as Button;
             if (fbLoginButton != null)
             {
                 fbLoginButton.Commanding += new EventHandler(FacebookLogin_Commanding);
             }
 
-            ICheckable netfficeDoNotUse = (this as Dialog).Find("IDC_NetfficeDoNotUse", true) as ICheckable;
+            ICheckable netfficeDoNotUse = this.Find("IDC_NetfficeDoNotUse", true) as ICheckable;
             if (netfficeDoNotUse != null)
             {
                 netfficeDoNotUse.Commanding += new EventHandler(UseNetffice_Commanding);
             }
 
-            DialogButton okButton = (this as Dialog).Find("IDC_Ok", true) as DialogButton;
+            DialogButton okButton = this.Find("IDC_Ok", true) as DialogButton;
             if (okButton != null)
             {
                 // OK stays disabled until one of the services has been authorized. Both the
@@ -217,9 +217,9 @@ namespace BelnoRa.Dlg
             // Shorter input keeps it disabled, so the authorization call is never made on a PIN
             // that is too short.
             if ((sender as Talretec.Controls.Widgets.ITextable).Text.Length < 7)
-            {   ((this.Find("IDC_TwitterRegister", true) as Widget) as View).IsEnabled = false;    }
+            {   (this.Find("IDC_TwitterRegister", true) as Widget).IsEnabled = false;    }
             else
-            {   ((this.Find("IDC_TwitterRegister", true) as Widget) as View).IsEnabled = true;   }
+            {   (this.Find("IDC_TwitterRegister", true) as Widget).IsEnabled = true;   }
         }
 
         private void GetPin_Commanding(object sender, EventArgs e)
@@ -241,7 +241,7 @@ namespace BelnoRa.Dlg
             {
                 BelnoRa.App.Instance.AppProxy.OpenWebPage(pinUrl);
 
-                ((this.Find("IDC_PinNumber", true) as Widget) as View).IsEnabled = true;
+                (this.Find("IDC_PinNumber", true) as Widget).IsEnabled = true;
             }
         }
 
@@ -254,10 +254,10 @@ namespace BelnoRa.Dlg
 
             if (BelnoRa.App.Instance.AppProxy.TwitterOAuthor(account))
             {
-                ((this.Find("IDC_PinNumber", true) as Widget) as View).IsEnabled = false;
-                ((this.Find("IDC_GetPin", true) as Widget) as View).IsEnabled = false;
-                ((this.Find("IDC_TwitterRegister", true) as Widget) as View).IsEnabled = false;
-                ((this.Find("IDC_Ok", true) as Widget ) as View ).IsEnabled = true;
+                (this.Find("IDC_PinNumber", true) as Widget).IsEnabled = false;
+                (this.Find("IDC_GetPin", true) as Widget).IsEnabled = false;
+                (this.Find("IDC_TwitterRegister", true) as Widget).IsEnabled = false;
+                (this.Find("IDC_Ok", true) as Widget).IsEnabled = true;
             }
             else
             {
@@ -466,11 +466,10 @@ namespace BelnoRa.Dlg
         /// </summary>
         private bool CheckInternetConnection(string url)
         {
-            Engine engine = Engine;
             if (!IsConnectedToInternet(url))
             {
-                string title = engine.StringManager.GetString("IDS_SNSAccountDlg");
-                string message = engine.StringManager.GetString("IDS_SNS_ERROR_INTERNET_CONNECTION");
+                string title = Engine.StringManager.GetString("IDS_SNSAccountDlg");
+                string message = Engine.StringManager.GetString("IDS_SNS_ERROR_INTERNET_CONNECTION");
                 MessageBox.Show(Engine, message, title, MessageBox.ButtonStyle.OK, MessageBox.IconStyle.Exclamation, null, BelnoRa.App.Instance.FrameHandle);
                 return false;
             }

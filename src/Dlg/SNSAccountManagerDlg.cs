@@ -339,12 +339,12 @@ namespace BelnoRa.Dlg
                 if (account.IsDefault)
                 {
                     data = new Data(SNSUtil.GetSNSTypeString(Engine.StringManager, (SNSDef.SNSType)account.SNSType), s_CheckedImage, null);
-                    accountListControl.AddRow((object)data, account.AccountName);
+                    accountListControl.AddRow(data, account.AccountName);
                 }
                 else
                 {
                     data = new Data(SNSUtil.GetSNSTypeString(Engine.StringManager, (SNSDef.SNSType)account.SNSType), s_CheckNoneImage, null);
-                    accountListControl.AddRow((object)data, account.AccountName);
+                    accountListControl.AddRow(data, account.AccountName);
                 }
             }
 
@@ -376,12 +376,12 @@ namespace BelnoRa.Dlg
 
         private void ListSortByNameAscending()
         {
-            accountList.Sort((SNSAccountProxy a, SNSAccountProxy b) => { return a.AccountName.ToString().CompareTo(b.AccountName.ToString()); });
+            accountList.Sort((SNSAccountProxy a, SNSAccountProxy b) => { return a.AccountName.CompareTo(b.AccountName); });
         }
 
         private void ListSortByNameDescending()
         {
-            accountList.Sort((SNSAccountProxy a, SNSAccountProxy b) => { return b.AccountName.ToString().CompareTo(a.AccountName.ToString()); });
+            accountList.Sort((SNSAccountProxy a, SNSAccountProxy b) => { return b.AccountName.CompareTo(a.AccountName); });
         }
 
         private void SetEnableControls()
