@@ -70,7 +70,7 @@ namespace BelnoRa
 
             switch (uploadResult.Key)
             {
-                case 0:
+                case SNSEngineProxy.FacebookResultOk:
                     resultMsg = App.Instance.StringManager.GetString("IDS_FACEBOOK_POST_COMPLETE");
 
                     if ( MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOkCancel, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle) == MessageBox.Result.Cancel)
@@ -80,7 +80,7 @@ namespace BelnoRa
 
                     break;
                 //App이 삭제되었습니다.
-                case 10:
+                case SNSEngineProxy.FacebookResultAppRemoved:
                     resultMsg = App.Instance.StringManager.GetString("IDS_FACEBOOK_ERROR_APP_DELETED");
                     MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle);
 
@@ -91,7 +91,7 @@ namespace BelnoRa
 
                     break;
                 //비밀번호가 변경 되었습니다.
-                case 3:
+                case SNSEngineProxy.FacebookResultPasswordChanged:
                     resultMsg = App.Instance.StringManager.GetString("IDS_FACEBOOK_ERROR_PASSWORD_CHANGED");
                     MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle);
 
@@ -99,31 +99,31 @@ namespace BelnoRa
 
                     break;
                 //서버에 저장된 세션 값과 일치 하지 않습니다.
-                case 4:
+                case SNSEngineProxy.FacebookResultSessionInvalid:
                     resultMsg = App.Instance.StringManager.GetString("IDS_FACEBOOK_ERROR_NOT_MATCH_STORED_SESSION");
                     MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle);
                     // Codes 4, 5, 6, 1, 8 and 9 only report; they do not retry.
                     break;
                 //중복된 메세지로, 등록에 실패했습니다.
-                case 5:
+                case SNSEngineProxy.FacebookResultDuplicate:
                     resultMsg = App.Instance.StringManager.GetString("IDS_FACEBOOK_ERROR_DUPLICATE_MESSAGE");
                     MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle);
                     break;
                 //서버로부터의 요청이 제한되었습니다.(짧은 시간동안 포스팅을 여러번 하면 이런 에러가 발생 합니다.)
-                case 6:
+                case SNSEngineProxy.FacebookResultRequestLimit:
                     resultMsg = App.Instance.StringManager.GetString("IDS_FACEBOOK_ERROR_REQUEST_LIMIT_REACHED");
                     MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle);
                     break;
                 //파일이 올바르지 않습니다.
-                case 1:
+                case SNSEngineProxy.FacebookResultInvalidFile:
                     resultMsg = App.Instance.StringManager.GetString("IDS_SNS_ERROR_INVALID_FILE");
                     MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle);
                     break;
-                case 8:
+                case SNSEngineProxy.FacebookResultNoConnection:
                     resultMsg = App.Instance.StringManager.GetString("IDS_SNS_ERROR_INTERNET_CONNECTION");
                     MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle);
                     break;
-                case 9:
+                case SNSEngineProxy.FacebookResultHttpError:
                     resultMsg = App.Instance.StringManager.GetString("IDS_FACEBOOK_ERROR_HTTP_STATUS");
                     MessageBox.Show(App.Instance.ControlEngine, resultMsg, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle);
                     break;

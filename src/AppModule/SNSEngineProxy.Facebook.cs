@@ -12,15 +12,15 @@ namespace BelnoRaAppModule
     /// </summary>
     public partial class SNSEngineProxy
     {
-        private const int FacebookResultOk = 0;
-        private const int FacebookResultInvalidFile = 1;
-        private const int FacebookResultPasswordChanged = 3;
-        private const int FacebookResultSessionInvalid = 4;
-        private const int FacebookResultDuplicate = 5;
-        private const int FacebookResultRequestLimit = 6;
-        private const int FacebookResultNoConnection = 8;
-        private const int FacebookResultHttpError = 9;
-        private const int FacebookResultAppRemoved = 10;
+        public const int FacebookResultOk = 0;
+        public const int FacebookResultInvalidFile = 1;
+        public const int FacebookResultPasswordChanged = 3;
+        public const int FacebookResultSessionInvalid = 4;
+        public const int FacebookResultDuplicate = 5;
+        public const int FacebookResultRequestLimit = 6;
+        public const int FacebookResultNoConnection = 8;
+        public const int FacebookResultHttpError = 9;
+        public const int FacebookResultAppRemoved = 10;
 
         private const int LoginResultStayOpen = -1;
         private const int LoginResultCancel = 0;

@@ -35,7 +35,7 @@ namespace BelnoRa.Dlg
             string message = (Find("IDC_Message", true) as ITextable).Text;
             if (!string.IsNullOrEmpty(message))
             {
-                (Find("IDC_Message", true) as ITextable).Text = App.Instance.AppProxy.GetMessageWithShortUrl(message, 1);
+                (Find("IDC_Message", true) as ITextable).Text = App.Instance.AppProxy.GetMessageWithShortUrl(message, (int)SNSDef.SNSType.Twitter);
             }
             // The shortened text changes the length that OnOK checks against the limit, so the
             // count is recalculated.
