@@ -36,7 +36,7 @@ namespace BelnoRa
         private static extern bool EnableWindow(IntPtr hwnd, bool bEnable);
 
         private static App s_Instance = null;
-        private SNSEngineProxy s_AppProxy = null;
+        private SNSEngineProxy m_AppProxy = null;
 
         [DllImport("user32.dll")]
         private static extern bool IsWindow(IntPtr hWnd);
@@ -101,10 +101,10 @@ namespace BelnoRa
         {
             get
             {
-                if(s_AppProxy == null)
-                    s_AppProxy = new SNSEngineProxy(Framework);
+                if(m_AppProxy == null)
+                    m_AppProxy = new SNSEngineProxy(Framework);
                 
-                return s_AppProxy;
+                return m_AppProxy;
             }
         }
 
@@ -333,7 +333,7 @@ namespace BelnoRa
                                 return;
                             }
 
-                            // Ordinal-sensitive CompareTo. A return of 0 means an exact match.
+                            // Culture-sensitive CompareTo. A return of 0 means the passwords match.
                             if (snsAccount.AccountPassword.CompareTo(dlg.GetPassword()) == 0)
                                 break;
 

@@ -416,7 +416,7 @@ namespace BelnoRa.Dlg
 
             (this.Find("IDC_Twitter", true) as Widget).Visibility = Talretec.Controls.AttrType.Visibility.Visible;
 
-            string[] enablingWidgets = new string[] {   "IDC_SNSServiceGroup", 
+            string[] collapseWidgets = new string[] {   "IDC_SNSServiceGroup", 
                                                         "IDC_Facebook", 
                                                         "IDC_NetfficeAccountInfo", 
                                                         "IDC_TwitterPwLabel",
@@ -425,9 +425,9 @@ namespace BelnoRa.Dlg
                                                         "IDC_TwitterPwConfirm",
                                                         "IDC_TwitterAutoLogin"
                                                     };
-            for (int enablingWIdx = 0; enablingWIdx < enablingWidgets.Length; enablingWIdx++)
+            for (int collapseWIdx = 0; collapseWIdx < collapseWidgets.Length; collapseWIdx++)
             {
-                (this.Find(enablingWidgets[enablingWIdx], true) as Widget).Visibility = Talretec.Controls.AttrType.Visibility.Collapsed;
+                (this.Find(collapseWidgets[collapseWIdx], true) as Widget).Visibility = Talretec.Controls.AttrType.Visibility.Collapsed;
             }
 
         }
