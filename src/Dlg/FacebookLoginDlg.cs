@@ -71,7 +71,7 @@ namespace BelnoRa.Dlg
         private double                              dialogBorderSumH;
 
         private bool                                dialogLoaded = false;
-        private bool                                isSucceedAcceess = false;
+        private bool                                isSucceedAccess = false;
         private bool                                showDialogResult = false;
 
         TalretecWebBrowserProxy                          browserProxy;
@@ -251,7 +251,7 @@ namespace BelnoRa.Dlg
             int showDialogResult = -1;
 
             BelnoRa.App.Instance.AppProxy.GetFacebookLoginResult(
-                                browserProxy.GetBrowserUrl(), out isSucceedAcceess,
+                                browserProxy.GetBrowserUrl(), out isSucceedAccess,
                                 out loginDlgError, out showDialogResult, out accessToken);
 
             // The raw integer is cast to LoginError without a range check.
@@ -290,7 +290,7 @@ namespace BelnoRa.Dlg
         /// </summary>
         private IntPtr OnBrowserClosed()
         {
-            if (!isSucceedAcceess)
+            if (!isSucceedAccess)
             {
                 loginErrorType = LoginError.LOGINDLG_CANCEL;
                 this.showDialogResult = false;

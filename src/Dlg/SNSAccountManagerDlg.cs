@@ -142,7 +142,7 @@ namespace BelnoRa.Dlg
                 }
                 else
                 {
-                    ListSortBytSNSTypeDescending();
+                    ListSortBySNSTypeDescending();
                 }
                 typeAscending = !typeAscending;
             }
@@ -369,7 +369,7 @@ namespace BelnoRa.Dlg
             accountList.Sort((SNSAccountProxy a, SNSAccountProxy b) => { return a.SNSType.CompareTo(b.SNSType); });
         }
 
-        private void ListSortBytSNSTypeDescending()
+        private void ListSortBySNSTypeDescending()
         {
             accountList.Sort((SNSAccountProxy a, SNSAccountProxy b) => { return b.SNSType.CompareTo(a.SNSType); });
         }

@@ -44,7 +44,7 @@ namespace BelnoRa.Dlg
         protected void UpdateMessageCount()
         {
             int length = (Find("IDC_Message", true) as ITextable).Text.Length;
-            (Find("IDC_MessageCount", true) as ITextable).Text = String.Format(MessageCountFormat, length, MessageMaxLenght);
+            (Find("IDC_MessageCount", true) as ITextable).Text = String.Format(MessageCountFormat, length, MessageMaxLength);
         }
 
         /// <summary>
@@ -63,8 +63,8 @@ namespace BelnoRa.Dlg
         {
             if (String.IsNullOrEmpty(pictureFilePath))
             {
-                SNSFileDialogManager.SNSFileDialongInfo info;
-                if (SNSFileDialogManager.Instance.OnPopupDialog(SNSFileDialogManager.SNSFileDialongType.Picture, GetHandle(), out info))
+                SNSFileDialogManager.SNSFileDialogInfo info;
+                if (SNSFileDialogManager.Instance.OnPopupDialog(SNSFileDialogManager.SNSFileDialogType.Picture, GetHandle(), out info))
                 {
                     pictureFilePath = info.FilePath;
                 }

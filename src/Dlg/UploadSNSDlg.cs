@@ -22,7 +22,7 @@ namespace BelnoRa.Dlg
         /// <summary>
         /// Message의 최대길이를 Upload SNS Dialog에서 각각 상속받아 정의한다.
         /// </summary>
-        protected int MessageMaxLenght = 0;
+        protected int MessageMaxLength = 0;
         protected string dialogTitle;
         private CommandParameter commandData;
         private SNSAccountProxy account;
@@ -105,12 +105,12 @@ namespace BelnoRa.Dlg
         {
             //Message Box의 길이를 검사
             int length = (Find("IDC_Message", true) as ITextable).Text.Length;
-            // MessageMaxLenght is 0 until a subclass constructor sets it, so with the base value
+            // MessageMaxLength is 0 until a subclass constructor sets it, so with the base value
             // any non-empty message is refused. Length counts UTF-16 code units, so a character
             // outside the Basic Multilingual Plane counts as 2.
-            if (length > MessageMaxLenght)
+            if (length > MessageMaxLength)
             {
-                string message = String.Format(App.Instance.StringManager.GetString("IDS_SNS_ERROR_TOO_LONG_MESSAGE"), MessageMaxLenght);
+                string message = String.Format(App.Instance.StringManager.GetString("IDS_SNS_ERROR_TOO_LONG_MESSAGE"), MessageMaxLength);
                 string caption = dialogTitle;
                 MessageBox.Show(Engine, message, caption, MessageBox.ButtonStyle.ButtonOk, MessageBox.IconStyle.IconInformation, null, App.Instance.FrameHandle);
                 // Returning without base.OnOK keeps the dialog open so the user can shorten the
@@ -139,11 +139,11 @@ namespace BelnoRa.Dlg
 
         private void DocBrowser_Commanding(object sender, EventArgs e)
         {
-            SNSFileDialogManager.SNSFileDialongInfo info;
+            SNSFileDialogManager.SNSFileDialogInfo info;
             // On cancel nothing changes. Each chosen file is inserted at the top of the list and
             // selected, and earlier entries stay below it. documentPath holds only the latest
             // choice.
-            if (SNSFileDialogManager.Instance.OnPopupDialog(SNSFileDialogManager.SNSFileDialongType.Document, GetHandle(), out info))
+            if (SNSFileDialogManager.Instance.OnPopupDialog(SNSFileDialogManager.SNSFileDialogType.Document, GetHandle(), out info))
             {
                 documentPath = info.FilePath;
 

@@ -15,7 +15,7 @@ namespace BelnoRa.Dlg
             // too-long message box.
             Caption = dialogTitle = SNSUtil.GetUploadDialogTitle(App.Instance.StringManager, SNSDef.SNSType.Facebook);
 
-            MessageMaxLenght = SNSUtil.FacebookMsgLenghtLimit;
+            MessageMaxLength = SNSUtil.FacebookMsgLengthLimit;
         }
 
         protected override void OnInitDialog()

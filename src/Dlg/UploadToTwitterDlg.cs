@@ -15,7 +15,7 @@ namespace BelnoRa.Dlg
             // long.
             Caption = dialogTitle = SNSUtil.GetUploadDialogTitle(App.Instance.StringManager, SNSDef.SNSType.Twitter);
 
-            MessageMaxLenght = SNSUtil.TwitterMsgLenghtLimit;
+            MessageMaxLength = SNSUtil.TwitterMsgLengthLimit;
         }
 
         protected override void OnInitDialog()

@@ -8,13 +8,13 @@ namespace BelnoRa.SNSUICommon
     /// </summary>
     public class SNSFileDialogManager
     {
-        public enum SNSFileDialongType
+        public enum SNSFileDialogType
         {
             Picture = 0,
             Document = 1,
         }
 
-        public struct SNSFileDialongInfo
+        public struct SNSFileDialogInfo
         {
             public string FilePath;
         }
@@ -35,13 +35,13 @@ namespace BelnoRa.SNSUICommon
         /// <summary>
         /// Returns false, with an empty path, when the user cancels.
         /// </summary>
-        public bool OnPopupDialog(SNSFileDialongType type, IntPtr owner, out SNSFileDialongInfo info)
+        public bool OnPopupDialog(SNSFileDialogType type, IntPtr owner, out SNSFileDialogInfo info)
         {
-            info = new SNSFileDialongInfo { FilePath = string.Empty };
+            info = new SNSFileDialogInfo { FilePath = string.Empty };
 
             using (OpenFileDialog dialog = new OpenFileDialog())
             {
-                dialog.Filter = type == SNSFileDialongType.Picture
+                dialog.Filter = type == SNSFileDialogType.Picture
                     ? "Pictures (*.jpg;*.jpeg;*.png;*.gif;*.bmp)|*.jpg;*.jpeg;*.png;*.gif;*.bmp"
                     : "Documents (*.*)|*.*";
 

@@ -7,8 +7,8 @@ namespace BelnoRa.Util
 
     public static class SNSUtil
     {
-        public const int TwitterMsgLenghtLimit = 140;
-        public const int FacebookMsgLenghtLimit = 63206;
+        public const int TwitterMsgLengthLimit = 140;
+        public const int FacebookMsgLengthLimit = 63206;
 
         /// <summary>
         /// The host application's name, under which its help and theme are kept.
