@@ -52,7 +52,7 @@ namespace BelnoRa
         }
         private void Upload()
         {
-            KeyValuePair<int, string> uploadResult = new KeyValuePair<int, string>(7, String.Empty);
+            KeyValuePair<int, string> uploadResult = new KeyValuePair<int, string>(SNSEngineProxy.FacebookResultFailure, String.Empty);
 
             // An empty image path means a text-only feed post; otherwise the picture is published
             // with the message.

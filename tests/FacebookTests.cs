@@ -102,6 +102,19 @@ namespace BelnoRa.Tests
             Assert.Equal(5, services.Engine.FacebookFeed(token, "twice").Key);
         }
 
+        /// <summary>
+        /// A Graph error code that has no code of its own is the generic failure with Graph's
+        /// message, never passed on, where it could read as one of the codes above.
+        /// </summary>
+        [Fact]
+        public void OtherGraphErrorIsGenericFailureWithMessage()
+        {
+            KeyValuePair<int, string> result = services.Engine.FacebookFeed(LogIn("Kate"), string.Empty);
+
+            Assert.Equal(7, result.Key);
+            Assert.Equal("The message is empty.", result.Value);
+        }
+
         [Fact]
         public void PhotoPostsAndNonImageIsInvalidFile()
         {

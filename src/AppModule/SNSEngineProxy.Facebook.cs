@@ -18,6 +18,7 @@ namespace BelnoRaAppModule
         public const int FacebookResultSessionInvalid = 4;
         public const int FacebookResultDuplicate = 5;
         public const int FacebookResultRequestLimit = 6;
+        public const int FacebookResultFailure = 7;
         public const int FacebookResultNoConnection = 8;
         public const int FacebookResultHttpError = 9;
         public const int FacebookResultAppRemoved = 10;
@@ -170,7 +171,7 @@ namespace BelnoRaAppModule
                 case 324:
                     return new KeyValuePair<int, string>(FacebookResultInvalidFile, message);
                 default:
-                    return new KeyValuePair<int, string>(graphCode == 0 ? FacebookResultHttpError : graphCode, message);
+                    return new KeyValuePair<int, string>(graphCode == 0 ? FacebookResultHttpError : FacebookResultFailure, message);
             }
         }
     }
